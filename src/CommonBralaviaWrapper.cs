@@ -68,14 +68,9 @@ namespace CommonBralavia
 
     public bool NewReleaseCandidateInstalled(String Path)
     {
-      Boolean _retVal;
-
       // Short-circuit: the native function is not called, and false is returned, before
       // initialization.
-      _retVal = (_initialized) && 
-                (Common_NewReleaseCandidateInstalled(Path));
-
-      return _retVal;
+      return _initialized && Common_NewReleaseCandidateInstalled(Path);
     }
 
     public void ProcessReleaseCandidate(String path, String programToStart)
@@ -188,13 +183,12 @@ namespace CommonBralavia
                                       "msvcr120_32.dll",
                                       "msvcr120_64.dll");
 
-      CommonBralaviaManager.SetRightDll(CommonBralaviaWrapper.DllName,
+      CommonBralaviaManager.SetRightDll(DllName,
                                     "CommonBralavia32.dll",
                                     "CommonBralavia64.dll");
 
       _wrapper = new CommonBralaviaWrapper();
       _initialized = true;
-      return;
     }
     #endregion
   }
