@@ -72,10 +72,10 @@ namespace CommonBralavia
         {
           fs.Seek(BitConverter.ToUInt32(data, 0) + 4, SeekOrigin.Begin);
   
-          byte[] machineUint = new byte[2];
-          if (fs.Read(machineUint, 0, 2) == 2)
+          byte[] machineBytes = new byte[2];
+          if (fs.Read(machineBytes, 0, 2) == 2)
           {
-            int machine = BitConverter.ToUInt16(machineUint, 0);
+            int machine = BitConverter.ToUInt16(machineBytes, 0);
             // IA64 is grouped with x64 as any 64-bit image.
             if (machine == IMAGE_FILE_MACHINE_AMD64 || machine == IMAGE_FILE_MACHINE_IA64)
             {
@@ -116,9 +116,9 @@ namespace CommonBralavia
       String _sourceDllName, _destinationDllName;
 
       _currentDirectory = Directory.GetCurrentDirectory();
-      if (!(_currentDirectory.EndsWith(Path.DirectorySeparatorChar.ToString())))
+      if (!(_currentDirectory.EndsWith(Path.DirectorySeparatorChar)))
       {
-        _currentDirectory = _currentDirectory.TrimEnd() + Path.DirectorySeparatorChar.ToString();
+        _currentDirectory = _currentDirectory.TrimEnd() + Path.DirectorySeparatorChar;
       }
 
       _sourceDllName = _currentDirectory + ((_dllArchitecture == DllArchitectures.x64) ? dllNameFor64bits : dllNameFor32bits);
@@ -133,9 +133,9 @@ namespace CommonBralavia
           {
             // Failures (e.g. the target already loaded and locked) are swallowed; the existing
             // file is then used as is.
-            System.IO.File.Copy(_sourceDllName, _destinationDllName, true);
+            File.Copy(_sourceDllName, _destinationDllName, true);
           }
-          catch { };
+          catch { }
         }
       }
     }
