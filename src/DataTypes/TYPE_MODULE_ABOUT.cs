@@ -15,7 +15,7 @@ namespace CommonBralavia.DataTypes
     public Int32                 m_build;                    /*!< Build number */
     public Int32                 m_database_common_build;    /*< Database common build number */
     public Int32                 m_database_client_build;    /*!< Database client build number */
-    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 19)]  //19 = TYPE_MODULE_ABOUT_MAX_STRING + 1 (another character for null terimination)
+    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 19)]  //19 = TYPE_MODULE_ABOUT_MAX_STRING + 1 (another character for null termination)
     public String                m_version;                  /*!< Version */
     [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 131)]
     public String                m_company_name;             /*!< Company name */
